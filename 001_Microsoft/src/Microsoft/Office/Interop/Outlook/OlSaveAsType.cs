@@ -1,0 +1,22 @@
+using System.Runtime.InteropServices;
+using System.Runtime.CompilerServices;
+
+namespace Microsoft.Office.Interop.Outlook
+{
+	[TypeIdentifier("00062fff-0000-0000-c000-000000000046", "Microsoft.Office.Interop.Outlook.OlSaveAsType")]
+	[CompilerGenerated]
+	public enum OlSaveAsType
+	{
+		olTXT,
+		olRTF,
+		olTemplate,
+		olMSG,
+		olDoc,
+		olHTML,
+		olVCard,
+		olVCal,
+		olICal,
+		olMSGUnicode,
+		olMHTML
+	}
+}

@@ -1,0 +1,8 @@
+namespace Garronia.Shared.Models.Api
+{
+    public class EmailEncryptionInfoApi
+    {
+        public string EncryptionKey { get; set; }
+        public string[] RecipientsAddresses { get; set; }
+    }
+}

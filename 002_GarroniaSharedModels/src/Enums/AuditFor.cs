@@ -1,0 +1,8 @@
+namespace Garronia.Shared.Models.Enums
+{
+    public enum AuditFor
+    {
+        WithAttachments = 0,
+        All = 1
+    }
+}
