@@ -259,24 +259,24 @@ namespace Garronia
 
         public static async Task<IOperationResult<MailProcessingContext>> EncryptEmailBody(this MailProcessingContext context)
         {
-            if (context.OutlookItem == null || context.TenantSettings.EmailEncryptionMode == EmailEncryptionMode.Off)
+            if (context.OutlookItem == null || context.TenantSettings.EmailEncryptionMode == EmailEncryptionMode.NotEncrypt)
             {
-                context.MailInfo[MailInfoField.EmailEncryptChoice] = EncryptingChoice.Skipped.ToString();
+                context.MailInfo[MailInfoField.EmailEncryptChoice] = EncryptingChoice.NotEncryptSystemChoice.ToString();
                 return OperationResult.ToResult(context);
             }
 
-            context.MailInfo[MailInfoField.EmailEncryptChoice] = EncryptingChoice.Agreed.ToString();
+            context.MailInfo[MailInfoField.EmailEncryptChoice] = EncryptingChoice.EncryptSystemChoice.ToString();
 
-            if (context.TenantSettings.EmailEncryptionMode == EmailEncryptionMode.Choice)
+            if (context.TenantSettings.EmailEncryptionMode == EmailEncryptionMode.AskEncrypt)
             {
                 if (!UserEncryptionAsk.UserChooseMail)
                 {
-                    context.MailInfo[MailInfoField.EmailEncryptChoice] = EncryptingChoice.Refused.ToString();
+                    context.MailInfo[MailInfoField.EmailEncryptChoice] = EncryptingChoice.NotEncryptUserChoice.ToString();
                     return OperationResult.ToResult(context);
                 }
                 else
                 {
-                    context.MailInfo[MailInfoField.EmailEncryptChoice] = EncryptingChoice.UserAgreed.ToString();
+                    context.MailInfo[MailInfoField.EmailEncryptChoice] = EncryptingChoice.EncryptUserChoice.ToString();
                 }
             }
 
@@ -410,25 +410,25 @@ namespace Garronia
             if (context.OutlookItem == null || context.OutlookItem.GetAttachments().Count == 0)
             {
                 _logger.Debug($"CompressAttachments: context.MailItem == null || context.MailItem.Attachments.Count == 0 \n context.MailItem == null: {context.OutlookItem == null}");
-                context.MailInfo[MailInfoField.AttachmentsArchivingChoice] = EncryptingChoice.Skipped.ToString();
+                context.MailInfo[MailInfoField.AttachmentsArchivingChoice] = EncryptingChoice.NotEncryptSystemChoice.ToString();
                 context.MailInfo[MailInfoField.CompressedAttachments] = string.Empty;
                 context.MailInfo[MailInfoField.SkippedAttachments] = string.Empty;
                 return OperationResult.ToResult(context);
             }
 
-            context.MailInfo[MailInfoField.AttachmentsArchivingChoice] = EncryptingChoice.Agreed.ToString();
+            context.MailInfo[MailInfoField.AttachmentsArchivingChoice] = EncryptingChoice.EncryptSystemChoice.ToString();
 
             _logger.Debug($"AttachmentsArchivingMode: {context.TenantSettings.AttachmentsArchivingMode}");
 
-            if (context.TenantSettings.AttachmentsArchivingMode == AttachmentsArchivingMode.DoNotArchive)
+            if (context.TenantSettings.AttachmentsArchivingMode == AttachmentsArchivingMode.NotArchive)
             {
                 context.MailInfo[MailInfoField.AttachmentsArchivingChoice] =
-                    EncryptingChoice.Skipped.ToString();
+                    EncryptingChoice.NotEncryptSystemChoice.ToString();
                 NotArchiveAllAttachments(context);
                 return OperationResult.ToResult(context);
             }
             if (context.TenantSettings.AttachmentsArchivingMode ==
-                AttachmentsArchivingMode.UserChoice)
+                AttachmentsArchivingMode.AskArchive)
             {
                 var numberOfFilesToCompress = 0;
                 foreach (Attachment attachment in context.OutlookItem.GetAttachments())
@@ -447,19 +447,19 @@ namespace Garronia
                 {
                     if (!UserEncryptionAsk.UserChooseAttachments)
                     {
-                        context.MailInfo[MailInfoField.AttachmentsArchivingChoice] = EncryptingChoice.Refused.ToString();
+                        context.MailInfo[MailInfoField.AttachmentsArchivingChoice] = EncryptingChoice.NotEncryptUserChoice.ToString();
                         NotArchiveAllAttachments(context);
                         return OperationResult.ToResult(context);
                     }
                     else
                     {
-                        context.MailInfo[MailInfoField.AttachmentsArchivingChoice] = EncryptingChoice.UserAgreed.ToString();
+                        context.MailInfo[MailInfoField.AttachmentsArchivingChoice] = EncryptingChoice.EncryptUserChoice.ToString();
                     }
                 }
                 else
                 {
                     context.MailInfo[MailInfoField.AttachmentsArchivingChoice] =
-                        EncryptingChoice.Skipped.ToString();
+                        EncryptingChoice.NotEncryptSystemChoice.ToString();
                     _logger.Debug("Any attachments need to archive:  no");
                     return OperationResult.ToResult(context);
                 }
@@ -518,7 +518,7 @@ namespace Garronia
                     if (compressionResult.ArchiveCreated)
                     {
                         if (context.TenantSettings.AttachmentsDeliveryTransportType ==
-                            AttachmentsDeliveryTransportType.Email)
+                            AttachmentsDeliveryTransportType.Outlook)
                         {
                             context.OutlookItem.AddAttachments(compressionResult.ArchivePath);
                         }
@@ -610,7 +610,7 @@ namespace Garronia
         {
             return OperationResult.Try(() =>
             {
-                if (context.TenantSettings.AuditFor == AuditFor.AllUsers)
+                if (context.TenantSettings.AuditFor == AuditFor.All)
                 {
                     return true;
                 }
@@ -618,7 +618,7 @@ namespace Garronia
                 int compressed = context.MailInfo.ContainsKey(MailInfoField.CompressedAttachments) ? context.MailInfo[MailInfoField.CompressedAttachments].Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries).Length : 0;
                 int skipped = context.MailInfo.ContainsKey(MailInfoField.SkippedAttachments) ? context.MailInfo[MailInfoField.SkippedAttachments].Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries).Length : 0;
 
-                return context.TenantSettings.AuditFor == AuditFor.OnlyWhenArchiveWasCreated && compressed + skipped > 0;
+                return context.TenantSettings.AuditFor == AuditFor.WithAttachments && compressed + skipped > 0;
             });
         }
 

@@ -1,4 +1,3 @@
-using Garronia.Shared.Helpers;
 using Garronia.Shared.Models.Api;
 using System;
 using System.Net.Http;

@@ -233,13 +233,13 @@ namespace Garronia
                 PasswordEmailSubjectTemplate = null,
                 PasswordEmailTemplate = null,
                 PasswordEmailSendFromSpecialAddress = false,
-                AuditFor = AuditFor.OnlyProtectedEmails,
+                AuditFor = AuditFor.WithAttachments,
                 SftpSettings = null,
-                PasswordEmailTemplateFormat = EmailTemplateFormat.PlainText,
+                PasswordEmailTemplateFormat = EmailTemplateFormat.Text,
                 UseBccEmail = false,
                 BccEmailAddresses = Array.Empty<string>(),
                 BccEmailTemplate = null,
-                BccEmailTemplateFormat = EmailTemplateFormat.PlainText,
+                BccEmailTemplateFormat = EmailTemplateFormat.Text,
                 ArchiveName = "Archive.zip",
                 DomainsWhiteList = null,
                 UseDomainsWhiteList = false
@@ -261,7 +261,7 @@ namespace Garronia
                     UseEmailTemplate = sftpSettings.EmailTemplateSettings.UseEmailTemplate ?? false,
                     EmailTemplateFormat = "text/html".Equals(sftpSettings.EmailTemplateSettings.EmailTemplateFormat, StringComparison.InvariantCultureIgnoreCase)
                         ? EmailTemplateFormat.Html
-                        : EmailTemplateFormat.PlainText,
+                        : EmailTemplateFormat.Text,
                     EmailSubjectTemplate = sftpSettings.EmailTemplateSettings.EmailSubjectTemplate,
                     EmailTemplate = sftpSettings.EmailTemplateSettings.EmailTemplate
                 }
@@ -273,15 +273,15 @@ namespace Garronia
 
             var attachmentsArchivingMode = Enum.TryParse<AttachmentsArchivingMode>(settings.AttachmentsArchivingMode, out var attachmentsArchivingModeValue)
                 ? attachmentsArchivingModeValue
-                : Shared.Models.Enums.AttachmentsArchivingMode.ArchiveAlways;
+                : Shared.Models.Enums.AttachmentsArchivingMode.Archive;
 
             var attachmentsDeliveryTransportType = Enum.TryParse<AttachmentsDeliveryTransportType>(settings.AttachmentsDeliveryTransportType, out var attachmentsDeliveryTransportTypeValue)
 ?  attachmentsDeliveryTransportTypeValue
-    : AttachmentsDeliveryTransportType.Default;
+    : AttachmentsDeliveryTransportType.Outlook;
 
             var emailEncryptionMode = Enum.TryParse<EmailEncryptionMode>(settings.EmailEncryptionMode, ignoreCase: true, out var emailEncryptionModeValue)
                 ? emailEncryptionModeValue
-                : EmailEncryptionMode.EncryptThenSend;
+                : EmailEncryptionMode.Encrypt;
 
             return OperationResult.ToResult(new TenantSettings
             {
@@ -297,18 +297,18 @@ namespace Garronia
                 PasswordEmailTemplate = settings.PasswordEmailTemplate,
                 PasswordEmailSendFromSpecialAddress = settings.PasswordEmailSendFromSpecialAddress ?? false,
                 AuditFor = "all".Equals(settings.AuditFor, StringComparison.InvariantCultureIgnoreCase)
-                    ? AuditFor.AllEmails
-                    : AuditFor.OnlyProtectedEmails,
+                    ? AuditFor.All
+                    : AuditFor.WithAttachments,
                 SftpSettings = sftpSettings,
                 PasswordEmailTemplateFormat = "text/html".Equals(settings.PasswordEmailTemplateFormat, StringComparison.InvariantCultureIgnoreCase)
                     ? EmailTemplateFormat.Html
-                    : EmailTemplateFormat.PlainText,
+                    : EmailTemplateFormat.Text,
                 UseBccEmail = settings.UseBccEmail ?? false,
                 BccEmailAddresses = settings.BccEmailAddresses ?? Array.Empty<string>(),
                 BccEmailTemplate = settings.BccEmailTemplate,
                 BccEmailTemplateFormat = "text/html".Equals(settings.BccEmailTemplateFormat, StringComparison.InvariantCultureIgnoreCase)
                     ? EmailTemplateFormat.Html
-                    : EmailTemplateFormat.PlainText,
+                    : EmailTemplateFormat.Text,
                 ArchiveName = settings.ArchiveName,
                 DomainsWhiteList = settings.DomainsWhiteList,
                 UseDomainsWhiteList = settings.UseDomainsWhiteList ?? false

@@ -115,19 +115,19 @@ namespace Garronia
                     // the flag unchanged.
                     switch (tenantSettings.AttachmentsArchivingMode)
                     {
-                        case Shared.Models.Enums.AttachmentsArchivingMode.EnabledAndForced:
+                        case Shared.Models.Enums.AttachmentsArchivingMode.Archive:
                             AttachmentsEnc.Checked = true;
                             UserChooseAttachments = true;
                             AttachmentsEnc.Enabled = false;
                             break;
 
-                        case Shared.Models.Enums.AttachmentsArchivingMode.EnabledAndOptionalByUser:
+                        case Shared.Models.Enums.AttachmentsArchivingMode.AskArchive:
                             AttachmentsEnc.Checked = true;
                             UserChooseAttachments = true;
                             AttachmentsEnc.Enabled = true;
                             break;
 
-                        case Shared.Models.Enums.AttachmentsArchivingMode.Disabled:
+                        case Shared.Models.Enums.AttachmentsArchivingMode.NotArchive:
                             AttachmentsEnc.Checked = false;
                             UserChooseAttachments = false;
                             AttachmentsEnc.Enabled = false;
@@ -139,19 +139,19 @@ namespace Garronia
                     // previous value.
                     switch (tenantSettings.EmailEncryptionMode)
                     {
-                        case Shared.Models.Enums.EmailEncryptionMode.EnabledAndForced:
+                        case Shared.Models.Enums.EmailEncryptionMode.Encrypt:
                             MailBodyEnc.Checked = true;
                             UserChooseMail = true;
                             MailBodyEnc.Enabled = false;
                             break;
 
-                        case Shared.Models.Enums.EmailEncryptionMode.EnabledAndOptionalByUser:
+                        case Shared.Models.Enums.EmailEncryptionMode.AskEncrypt:
                             MailBodyEnc.Checked = true;
                             UserChooseMail = true;
                             MailBodyEnc.Enabled = true;
                             break;
 
-                        case Shared.Models.Enums.EmailEncryptionMode.Disabled:
+                        case Shared.Models.Enums.EmailEncryptionMode.NotEncrypt:
                             MailBodyEnc.Checked = false;
                             UserChooseMail = false;
                             MailBodyEnc.Enabled = false;
