@@ -80,7 +80,7 @@ namespace Garronia
 
         public static class Endpoints
         {
-            public const string BaseAddress = "https://server.example:443";
+            public static string BaseAddress => SettingsHelper.ServerAddress;
 
             public const string AuditPost = "/audit";
 

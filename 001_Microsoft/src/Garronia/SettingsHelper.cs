@@ -16,6 +16,8 @@ namespace Garronia
         private const string TenantKeyRegistryPath = @"Software\Microsoft\Office\Outlook\Addins\GarroniaAddIn";
         private const string TenantKeyRegistryValueName = "OrganizationApiKey";
         private const string AddInDataFolderRegistryValueName = "DataFolderName";
+        private const string ServerAddressRegistryValueName = "ServerAddress";
+        private const string DefaultServerAddress = "https://server.example:443";
 
         #region Settings Data
         private static string GetSettingsCacheFileName(Guid tenantKey)
@@ -202,6 +204,16 @@ namespace Garronia
         }
 
         public static string DataFolderName => _dataFolderName;
+
+        public static string ServerAddress
+        {
+            get
+            {
+                using var registryKey = Registry.CurrentUser.OpenSubKey(TenantKeyRegistryPath);
+                var serverAddress = registryKey?.GetValue(ServerAddressRegistryValueName)?.ToString();
+                return string.IsNullOrEmpty(serverAddress) ? DefaultServerAddress : serverAddress;
+            }
+        }
 
         public static IOperationResult<Guid?> GetTenantKey()
             => OperationResult.Try(() =>
