@@ -19,7 +19,7 @@ namespace Garronia
             return OperationResult.Try(() =>
             {
                 Environment.SetEnvironmentVariable("JAEGER_SERVICE_NAME", JaegerServiceName);
-                Environment.SetEnvironmentVariable("JAEGER_AGENT_HOST", JaegerAgentHost);
+                Environment.SetEnvironmentVariable("JAEGER_AGENT_HOST", Environment.GetEnvironmentVariable("JAEGER_AGENT_HOST") ?? JaegerAgentHost);
                 Environment.SetEnvironmentVariable("JAEGER_AGENT_PORT", JaegerAgentPort);
                 Environment.SetEnvironmentVariable("JAEGER_SAMPLER_TYPE", JaegerSamplerType);
                 return Jaeger.Configuration.FromEnv(new LoggerFactory()).GetTracer();

@@ -24,7 +24,7 @@ namespace Garronia
         /// <summary>
         /// Passed, together with a stage name, to each TraceHelper call in the load handler.
         /// </summary>
-        private static ITracer _tracer;
+        private static ITracer _tracer => Globals.ThisAddIn?.Tracer;
 
         // Variables initialised when execution starts.
         private Guid? _tenantKey;
