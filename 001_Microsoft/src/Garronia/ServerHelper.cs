@@ -231,7 +231,7 @@ namespace Garronia
 
         private static async Task<IOperationResult<string>> GetStringResultFromPostAsync(string baseAddress, string endpoint, object postObject)
         {
-            return await (await (await Try(() =>
+            return await ((await Try(() =>
                                   {
                                       return Newtonsoft.Json.JsonConvert.SerializeObject(postObject);
                                   })

@@ -7,7 +7,6 @@ using NLog;
 using OpenTracing;
 using Garronia.Shared.Models.Enums;
 using Outlook = Microsoft.Office.Interop.Outlook;
-using static Garronia.MailHelper;
 
 namespace Garronia
 {
@@ -77,26 +76,26 @@ namespace Garronia
                 .BindAsync(status => SettingsHelper.GetTenantSettingsAsync(status, _logger))
                 .BindAsync(SftpHelper.PrepareSftpInstance)
                 .BindAsync(settings => settings.CreateMailProcessingContext(outlookItem, Application)
-                    .Then(CheckDomainsWhiteList)
-                    .Then(CollectSenderInfo)
-                    .Then(CollectContentInfo)
-                    .Then(CollectRecipientsInfo)
-                    .Then(TranslateRecipientsInfo)
-                    .Then(StoreMailItem)
-                    .Then(CheckForId)
-                    .Then(CompressAttachments))
+                    .Then(context => context.CheckDomainsWhiteList())
+                    .Then(context => context.CollectSenderInfo())
+                    .Then(context => context.CollectContentInfo())
+                    .Then(context => context.CollectRecipientsInfo())
+                    .Then(context => context.TranslateRecipientsInfo())
+                    .Then(context => context.StoreMailItem())
+                    .Then(context => context.CheckForId())
+                    .Then(context => context.CompressAttachments()))
                 .BindAsync(context => context == null ? Task.FromResult(Cancelled()) : context.EncryptEmailBody())
                 .BindAsync(context => OperationResult.Success(context)
-                    .Then(SendPasswordEmail)
-                    .Then(SendSftpLinkEmail))
+                    .Then(context => context.SendPasswordEmail())
+                    .Then(context => context.SendSftpLinkEmail()))
                 .BindAsync(async context =>
                 {
-                    if (await context.GetIsAuditForConditionMet().Match(Task.FromResult, _ => Task.FromResult(false), _ => Task.FromResult(false)))
+                    if (context.GetIsAuditForConditionMet().Match(met => met, _ => false, _ => false))
                         await AuditHelper.SendOrStoreAuditRecordAsync(ToAuditRecord(context));
                     return OperationResult.Success(true);
                 });
 
-            return await result.WithLogging(_logger).Match(
+            return await result.WithLogging(_logger).Match<Task<IOperationResult<bool>>>(
                 sent => Task.FromResult(result),
                 async error =>
                 {
@@ -111,46 +110,51 @@ namespace Garronia
                 });
         }
 
-        private static IOperationResult<MailProcessingContext> Cancelled() => OperationResult.Error<MailProcessingContext>(CancelledByUser);
+        private static IOperationResult<MailHelper.MailProcessingContext> Cancelled() => OperationResult.Error<MailHelper.MailProcessingContext>(CancelledByUser);
 
-        private static ServerHelper.AuditRecord ToAuditRecord(MailProcessingContext context)
+        private static ServerHelper.AuditRecord ToAuditRecord(MailHelper.MailProcessingContext context)
         {
-            string Info(MailInfoField field) => context.MailInfo.TryGetValue(field, out var value) ? value : null;
-            string[] List(MailInfoField field) => (Info(field) ?? string.Empty).Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries);
+            string Info(MailHelper.MailInfoField field) => context.MailInfo.TryGetValue(field, out var value) ? value : null;
+            string[] List(MailHelper.MailInfoField field) => (Info(field) ?? string.Empty).Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries);
 
             var settings = context.TenantSettings;
             return new ServerHelper.AuditRecord
             {
-                From = Info(MailInfoField.From),
-                To = Info(MailInfoField.To),
-                Cc = Info(MailInfoField.Cc),
-                Bcc = Info(MailInfoField.Bcc),
-                Recipients = List(MailInfoField.Recipients),
-                Subject = Info(MailInfoField.Subject),
+                From = Info(MailHelper.MailInfoField.From),
+                To = Info(MailHelper.MailInfoField.To),
+                Cc = Info(MailHelper.MailInfoField.Cc),
+                Bcc = Info(MailHelper.MailInfoField.Bcc),
+                Recipients = List(MailHelper.MailInfoField.Recipients),
+                Subject = Info(MailHelper.MailInfoField.Subject),
                 TenantKey = settings.TenantKey?.ToString(),
-                Password = Info(MailInfoField.ArchivePassword),
-                Attachments = List(MailInfoField.CompressedAttachments)
+                Password = Info(MailHelper.MailInfoField.ArchivePassword),
+                Attachments = List(MailHelper.MailInfoField.CompressedAttachments)
                     .Select(name => new ServerHelper.AuditRecord.Attachment { FileName = name, CompressedByClient = true })
-                    .Concat(List(MailInfoField.SkippedAttachments).Select(name => new ServerHelper.AuditRecord.Attachment { FileName = name }))
+                    .Concat(List(MailHelper.MailInfoField.SkippedAttachments).Select(name => new ServerHelper.AuditRecord.Attachment { FileName = name }))
                     .ToArray(),
                 AttachmentsArchivingMode = settings.AttachmentsArchivingMode.ToString(),
-                AttachmentsArchivingChoice = Info(MailInfoField.AttachmentsArchivingChoice),
-                EmailEncryptChoice = Info(MailInfoField.EmailEncryptChoice),
+                AttachmentsArchivingChoice = Info(MailHelper.MailInfoField.AttachmentsArchivingChoice),
+                EmailEncryptChoice = Info(MailHelper.MailInfoField.EmailEncryptChoice),
                 AttachmentsDeliveryTransportType = settings.AttachmentsDeliveryTransportType.ToString(),
-                SftpUrl = Info(MailInfoField.SftpLink),
+                SftpUrl = Info(MailHelper.MailInfoField.SftpLink),
                 PasswordEmailSendFromSpecialAddress = settings.PasswordEmailSendFromSpecialAddress,
                 CreatedAt = DateTime.UtcNow,
-                IdNumberDetectionStatus = Info(MailInfoField.IdNumberDetectionStatus),
-                EmailEncryptionLookupId = Info(MailInfoField.LookupID),
+                IdNumberDetectionStatus = Info(MailHelper.MailInfoField.IdNumberDetectionStatus),
+                EmailEncryptionLookupId = Info(MailHelper.MailInfoField.LookupID),
                 SenderCulture = CultureInfo.CurrentCulture.Name
             };
         }
     }
 
+    internal sealed partial class Globals
+    {
+        private static ThisAddIn _ThisAddIn;
+    }
+
     internal static class SendingStages
     {
         /// <summary>Runs the next stage, unless the last one gave back no context because the user cancelled.</summary>
-        internal static IOperationResult<MailProcessingContext> Then(this IOperationResult<MailProcessingContext> source, Func<MailProcessingContext, IOperationResult<MailProcessingContext>> stage)
-            => source.Bind(context => context == null ? OperationResult.Error<MailProcessingContext>(ThisAddIn.CancelledByUser) : stage(context));
+        internal static IOperationResult<MailHelper.MailProcessingContext> Then(this IOperationResult<MailHelper.MailProcessingContext> source, Func<MailHelper.MailProcessingContext, IOperationResult<MailHelper.MailProcessingContext>> stage)
+            => source.Bind(context => context == null ? OperationResult.Error<MailHelper.MailProcessingContext>(ThisAddIn.CancelledByUser) : stage(context));
     }
 }

@@ -5,7 +5,7 @@ using System.Runtime.InteropServices;
 namespace Microsoft.Office.Interop.Outlook
 {
     [Guid("0006304B-0000-0000-C000-000000000046")]
-    [ComImport, CompilerGenerated, TypeIdentifier]
+    [ComImport]
     public interface AddressEntry
     {
         [DispId(0x3002)]

@@ -6,7 +6,7 @@ using DispIdAttribute = System.Runtime.InteropServices.DispIdAttribute;
 namespace Microsoft.Office.Interop.Outlook
 {
     [Guid("00063007-0000-0000-C000-000000000046")]
-    [ComImport, CompilerGenerated, TypeIdentifier]
+    [ComImport]
     public interface Attachment
 	{
 		[DispId(0x3704)]

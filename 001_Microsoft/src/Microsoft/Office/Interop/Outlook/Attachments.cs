@@ -7,7 +7,7 @@ using DispIdAttribute = System.Runtime.InteropServices.DispIdAttribute;
 namespace Microsoft.Office.Interop.Outlook
 {
     [Guid("0006303C-0000-0000-C000-000000000046")]
-    [ComImport, CompilerGenerated, TypeIdentifier]
+    [ComImport]
     public interface Attachments : IEnumerable
 	{
 		[DispId(80)]

@@ -4,6 +4,5 @@ using System.CodeDom.Compiler;
 
 namespace Microsoft.Office.Interop.Outlook
 {
-	[TypeIdentifier("00062fff-0000-0000-c000-000000000046", "Microsoft.Office.Interop.Outlook.ExplorersEvents_NewExplorerEventHandler")]
 	public delegate void ExplorersEvents_NewExplorerEventHandler([In, MarshalAs(UnmanagedType.Interface)] Explorer Explorer);
 }

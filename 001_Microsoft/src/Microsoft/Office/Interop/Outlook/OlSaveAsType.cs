@@ -3,8 +3,6 @@ using System.Runtime.CompilerServices;
 
 namespace Microsoft.Office.Interop.Outlook
 {
-	[TypeIdentifier("00062fff-0000-0000-c000-000000000046", "Microsoft.Office.Interop.Outlook.OlSaveAsType")]
-	[CompilerGenerated]
 	public enum OlSaveAsType
 	{
 		olTXT,

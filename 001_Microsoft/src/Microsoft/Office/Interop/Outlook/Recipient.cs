@@ -5,7 +5,7 @@ using System.Runtime.InteropServices;
 namespace Microsoft.Office.Interop.Outlook
 {
     [Guid("00063045-0000-0000-C000-000000000046")]
-    [ComImport, CompilerGenerated, TypeIdentifier]
+    [ComImport]
     public interface Recipient
     {
         [DispId(12291)]

@@ -7,7 +7,7 @@ using System.Collections;
 namespace Microsoft.Office.Interop.Outlook
 {
     [Guid("0006303B-0000-0000-C000-000000000046")]
-    [ComImport, CompilerGenerated, TypeIdentifier, DefaultMember("Item")]
+    [ComImport, DefaultMember("Item")]
     public interface Recipients : IEnumerable
 	{
 		[DispId(126)]

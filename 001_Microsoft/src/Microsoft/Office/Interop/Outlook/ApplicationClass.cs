@@ -1,0 +1,10 @@
+using System.Runtime.InteropServices;
+
+namespace Microsoft.Office.Interop.Outlook
+{
+    [Guid("0006F03A-0000-0000-C000-000000000046")]
+    [ComImport, ClassInterface(ClassInterfaceType.None)]
+    public class ApplicationClass
+    {
+    }
+}

@@ -1,0 +1,12 @@
+using System;
+using System.Runtime.CompilerServices;
+using System.Runtime.InteropServices;
+
+namespace Microsoft.Office.Interop.Outlook
+{
+    [Guid("00063034-0000-0000-C000-000000000046")]
+    [ComImport, CoClass(typeof(MailItemClass))]
+    public interface MailItem : _MailItem, ItemEvents_10_Event
+    {
+    }
+}
