@@ -12,7 +12,7 @@ for project in 002_GarroniaSharedModels/src stubs/Vsto stubs/Jaeger stubs/Tenant
 done
 runner=$(ls ~/.nuget/packages/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe)
 status=0
-mono "$runner" tests/Garronia.Tests/bin/Debug/net48/Garronia.Tests.dll -noshadow -parallel none -xml /tmp/garronia-tests.xml || status=$?
+xvfb-run -a mono "$runner" tests/Garronia.Tests/bin/Debug/net48/Garronia.Tests.dll -noshadow -parallel none -xml /tmp/garronia-tests.xml || status=$?
 # The plain closing line: N passed, N failed.
 total=$(grep -o 'total="[0-9]*"' /tmp/garronia-tests.xml | head -1 | tr -dc 0-9)
 failed=$(grep -o 'failed="[0-9]*"' /tmp/garronia-tests.xml | head -1 | tr -dc 0-9)

@@ -41,6 +41,7 @@ namespace Garronia.Tests
         public async Task SettingsAreCachedThenRefreshedWhenTheTenantChanged()
         {
             var logger = LogManager.GetCurrentClassLogger();
+            File.Delete(Path.Combine(_server.DataFolder, TenantServerFixture.LicensedTenant.ToString("N") + "-settings.json"));
             var first = new DateTime(2026, 1, 1, 0, 0, 0, DateTimeKind.Utc);
             _server.WriteTenants(first, "Files.zip");
             var status = new LicenseHelper.TenantStatus { TenantKey = TenantServerFixture.LicensedTenant, LastChangedAt = first, IsLicenseValid = true };

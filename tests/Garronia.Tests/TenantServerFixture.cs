@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using Microsoft.Win32;
@@ -31,6 +32,28 @@ namespace Garronia.Tests
             Server = new TenantServer.Server(Address + "/", TenantsFile, Path.Combine(Folder, "server"));
             Server.Start();
             SetRegistry(LicensedTenant, Address);
+
+            Environment.SetEnvironmentVariable("JAEGER_AGENT_HOST", "127.0.0.1");
+            Outlook = OutlookHost.Program.Start("alice@example.org", Path.Combine(Folder, "outbox"));
+            new System.Threading.Thread(CloseDialogs) { IsBackground = true }.Start();
+        }
+
+        public OutlookHost.HostApplication Outlook { get; }
+
+        /// <summary>Answers each message box as a user closing it would (Cancel), and counts them.</summary>
+        public int DialogsClosed { get; private set; }
+
+        private void CloseDialogs()
+        {
+            while (true)
+            {
+                System.Threading.Thread.Sleep(100);
+                foreach (var form in System.Windows.Forms.Application.OpenForms.Cast<System.Windows.Forms.Form>().ToArray())
+                {
+                    DialogsClosed++;
+                    form.BeginInvoke(new Action(form.Close));
+                }
+            }
         }
 
         public string Folder { get; }
