@@ -7,6 +7,7 @@ if ! command -v mono >/dev/null || ! command -v xvfb-run >/dev/null || ! command
   DEBIAN_FRONTEND=noninteractive apt-get install -y -q mono-devel libmono-system-windows-forms4.0-cil xvfb xauth openssh-server
 fi
 export MONO_IOMAP=all
+bash .ci/sftp-server.sh
 for project in 002_GarroniaSharedModels/src stubs/Vsto stubs/Jaeger stubs/TenantServer 001_Microsoft/src stubs/OutlookHost tests/Garronia.Tests; do
   dotnet build "$project" -nologo -v q
 done
