@@ -43,14 +43,12 @@ namespace Jaeger
         private readonly string _serviceName;
         private readonly string _agentHost;
         private readonly int _agentPort;
-        private readonly string _samplerType;
 
-        private Configuration(string serviceName, string agentHost, int agentPort, string samplerType)
+        private Configuration(string serviceName, string agentHost, int agentPort)
         {
             _serviceName = serviceName;
             _agentHost = agentHost;
             _agentPort = agentPort;
-            _samplerType = samplerType;
         }
 
         public static Configuration FromEnv(ILoggerFactory loggerFactory)
@@ -62,8 +60,7 @@ namespace Jaeger
             return new Configuration(
                 serviceName,
                 Environment.GetEnvironmentVariable("JAEGER_AGENT_HOST") ?? "localhost",
-                string.IsNullOrEmpty(port) ? 6831 : int.Parse(port),
-                Environment.GetEnvironmentVariable("JAEGER_SAMPLER_TYPE") ?? "const");
+                string.IsNullOrEmpty(port) ? 6831 : int.Parse(port));
         }
 
         public ITracer GetTracer() => new Tracer(_serviceName, _agentHost, _agentPort);
