@@ -8,9 +8,8 @@ if ! command -v mono >/dev/null || ! command -v xvfb-run >/dev/null || ! command
 fi
 export MONO_IOMAP=all
 bash .ci/sftp-server.sh
-for project in 002_GarroniaSharedModels/src stubs/Vsto stubs/Jaeger stubs/TenantServer 001_Microsoft/src stubs/OutlookHost tests/Garronia.Tests; do
-  dotnet build "$project" -nologo -v q
-done
+# The tests reference every part: 002, the add-in and the stubs are built with them.
+dotnet build tests/Garronia.Tests -nologo -v q
 runner=$(ls ~/.nuget/packages/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe)
 status=0
 xvfb-run -a mono "$runner" tests/Garronia.Tests/bin/Debug/net48/Garronia.Tests.dll -noshadow -parallel none -xml /tmp/garronia-tests.xml || status=$?

@@ -36,6 +36,12 @@ namespace OutlookHost
             return item;
         }
 
+        /// <summary>The body in the item's own format, as the user sees it.</summary>
+        public static string VisibleBody(HostMailItem item)
+            => item.BodyFormat == OlBodyFormat.olFormatHTML ? item.HTMLBody
+                : item.BodyFormat == OlBodyFormat.olFormatRichText ? new Garronia.OutlookItem(item).RtfBody
+                : item.Body;
+
         public static string Deliver(HostMailItem item, string outboxFolder)
         {
             var folder = Path.Combine(outboxFolder, DateTime.UtcNow.ToString("HHmmss.fffffff") + "-" + Guid.NewGuid().ToString("N").Substring(0, 6));
@@ -50,9 +56,7 @@ namespace OutlookHost
             {
                 Account = item.SenderEmailAddress, To = item.To, Cc = item.CC, Bcc = item.BCC, Subject = item.Subject,
                 BodyFormat = item.BodyFormat, Attachments = attachments.ToArray(),
-                Body = item.BodyFormat == OlBodyFormat.olFormatHTML ? item.HTMLBody
-                    : item.BodyFormat == OlBodyFormat.olFormatRichText && item.RTFBody is byte[] rtf ? System.Text.Encoding.UTF8.GetString(rtf)
-                    : item.Body ?? item.HTMLBody
+                Body = VisibleBody(item)
             };
             var path = Path.Combine(folder, "mail.json");
             File.WriteAllText(path, JsonConvert.SerializeObject(mail, Formatting.Indented));

@@ -4,6 +4,9 @@ using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Text;
+using System.Text.RegularExpressions;
 using Microsoft.Office.Interop.Outlook;
 
 namespace OutlookHost
@@ -130,9 +133,44 @@ namespace OutlookHost
         public string To { get; set; }
         public string CC { get; set; }
         public string BCC { get; set; }
-        public string Body { get; set; }
-        public string HTMLBody { get; set; }
-        public object RTFBody { get; set; }
+        private string _body;
+        private string _htmlBody;
+        private object _rtfBody;
+
+        /// <summary>As in Outlook: the plain-text view of the one body; setting it replaces the formatted body too.</summary>
+        public string Body
+        {
+            get => _body;
+            set
+            {
+                _body = value;
+                if (BodyFormat == OlBodyFormat.olFormatHTML) _htmlBody = value;
+                else if (BodyFormat == OlBodyFormat.olFormatRichText) _rtfBody = Encoding.UTF8.GetBytes(value ?? string.Empty);
+            }
+        }
+
+        public string HTMLBody
+        {
+            get => _htmlBody;
+            set
+            {
+                _htmlBody = value;
+                BodyFormat = OlBodyFormat.olFormatHTML;
+                _body = HtmlText(value);
+            }
+        }
+
+        public object RTFBody
+        {
+            get => _rtfBody;
+            set
+            {
+                _rtfBody = value;
+                BodyFormat = OlBodyFormat.olFormatRichText;
+                _body = RtfText(value is byte[] rtf ? Encoding.UTF8.GetString(rtf) : value as string);
+            }
+        }
+
         public OlBodyFormat BodyFormat { get; set; } = OlBodyFormat.olFormatPlain;
         public string SenderEmailAddress => SendUsingAccount?.CurrentUser.Address;
         public string SenderEmailType => "SMTP";
@@ -151,6 +189,26 @@ namespace OutlookHost
             if (cancel) return;
             EntryID = EntryID ?? Guid.NewGuid().ToString("N");
             Saved = true;
+        }
+
+        /// <summary>The text of an HTML body: head and scripts dropped, tags gone, entities decoded.</summary>
+        private static string HtmlText(string html)
+        {
+            if (html == null) return null;
+            var text = Regex.Replace(html, @"<(head|script|style)\b.*?</\1\s*>", string.Empty, RegexOptions.Singleline | RegexOptions.IgnoreCase);
+            text = Regex.Replace(text, @"<(br|/p|/div|/li|/tr|/h\d)\b[^>]*>", "\n", RegexOptions.IgnoreCase);
+            return WebUtility.HtmlDecode(Regex.Replace(text, "<[^>]*>", string.Empty)).Trim();
+        }
+
+        /// <summary>The text of a rich-text body, as Windows Forms' RichTextBox reads it; a body that is not RTF is its own text.</summary>
+        private static string RtfText(string rtf)
+        {
+            if (rtf == null || !rtf.TrimStart().StartsWith(@"{\rtf", StringComparison.Ordinal)) return rtf;
+            using (var box = new System.Windows.Forms.RichTextBox())
+            {
+                box.Rtf = rtf;
+                return box.Text.Trim();
+            }
         }
 
         public void SaveAs(string Path, object Type) => File.WriteAllText(Path, Body ?? HTMLBody);

@@ -43,8 +43,7 @@ namespace OutlookHost
                 var explorer = new HostExplorer(application);
                 application.HostExplorers.Open(explorer);
                 explorer.Select(item);
-                Console.WriteLine(item.BodyFormat == OlBodyFormat.olFormatHTML ? item.HTMLBody
-                    : item.BodyFormat == OlBodyFormat.olFormatRichText ? new OutlookItem(item).RtfBody : item.Body);
+                Console.WriteLine(MailFile.VisibleBody(item));
                 item.Save();
                 Console.WriteLine(item.Saved ? "Saved." : "Saving was cancelled.");
                 return 0;

@@ -94,11 +94,12 @@ namespace Garronia.Tests
             _server.Settings["EmailEncryptionMode"] = "Encrypt";
             _server.WriteTenants(DateTime.UtcNow, "Files.zip");
             var account = _server.Outlook.Session.Accounts.Cast<Account>().First();
-            var mail = new HostMailItem(_server.Outlook, account) { To = "bob@example.org", Subject = "s", BodyFormat = OlBodyFormat.olFormatHTML, HTMLBody = "<p>Secret</p>", Body = "Secret" };
+            var mail = new HostMailItem(_server.Outlook, account) { To = "bob@example.org", Subject = "s", BodyFormat = OlBodyFormat.olFormatHTML, HTMLBody = "<p>Secret</p>" };
             Assert.True(_server.Outlook.Send(mail));
             Assert.Equal(MailHelper.BodyForEncryptedMessage, mail.Body);
+            Assert.DoesNotContain("Secret", mail.HTMLBody);
 
-            var received = new HostMailItem(_server.Outlook, account) { EntryID = "received", BodyFormat = OlBodyFormat.olFormatHTML, HTMLBody = mail.Body };
+            var received = new HostMailItem(_server.Outlook, account) { EntryID = "received", BodyFormat = OlBodyFormat.olFormatHTML, HTMLBody = mail.HTMLBody };
             foreach (HostAttachment attachment in mail.Attachments)
             {
                 var path = Path.Combine(_server.Folder, attachment.FileName);
