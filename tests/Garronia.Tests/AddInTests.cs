@@ -134,6 +134,9 @@ namespace Garronia.Tests
             var span = Encoding.UTF8.GetString(agent.Receive(ref from));
             Assert.Contains("Add-In::", span);
             Assert.Contains("garronia-add-in", span);
+            // The load's last span ends after the settings cache is written: no load outlives the test.
+            while (!span.Contains("Add-In::Handle-Tenant-Settings"))
+                span = Encoding.UTF8.GetString(agent.Receive(ref from));
         }
     }
 }
