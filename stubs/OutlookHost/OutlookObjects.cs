@@ -167,7 +167,7 @@ namespace OutlookHost
             {
                 _rtfBody = value;
                 BodyFormat = OlBodyFormat.olFormatRichText;
-                _body = RtfText(value is byte[] rtf ? Encoding.UTF8.GetString(rtf) : value as string);
+                _body = RtfText(new Garronia.OutlookItem(this).RtfBody);
             }
         }
 
@@ -211,7 +211,7 @@ namespace OutlookHost
             }
         }
 
-        public void SaveAs(string Path, object Type) => File.WriteAllText(Path, Body ?? HTMLBody);
+        public void SaveAs(string Path, object Type) => File.WriteAllText(Path, Body);
         public void Send() => _application.Send(this);
 
         public void Close(OlInspectorClose SaveMode)
