@@ -17,7 +17,8 @@ class R { static void Main(string[] a) { using (var k = Microsoft.Win32.Registry
 CS
 mcs -out:"$work/reg.exe" "$work/reg.cs" >/dev/null && mono "$work/reg.exe" "$work/addin"
 xvfb-run -a mono stubs/OutlookHost/$bin/OutlookHost.exe send example/mail.json "$work/outbox"
-for mail in "$work"/outbox/*/mail.json; do echo "== delivered: $mail"; cat "$mail"; echo; done
-first=$(ls "$work"/outbox/*/mail.json | head -1)
-echo "== bob reads it"
-xvfb-run -a mono stubs/OutlookHost/$bin/OutlookHost.exe read "$first" bob@example.org
+for mail in "$work"/outbox/*/mail.json; do
+  echo "== delivered: $mail"; cat "$mail"; echo
+  echo "== bob reads it"
+  xvfb-run -a mono stubs/OutlookHost/$bin/OutlookHost.exe read "$mail" bob@example.org
+done
