@@ -31,9 +31,14 @@ namespace OutlookHost
 
     public class HostRecipient : Recipient
     {
-        public HostRecipient(string address)
+        private static readonly Regex NamedEntry = new Regex(@"^(.*)<(.+)>\s*$");
+
+        /// <summary>A recipient as typed: an address, or "Name &lt;address&gt;", which Outlook resolves and shows as Name.</summary>
+        public HostRecipient(string entry)
         {
-            Name = Address = address.Trim();
+            var named = NamedEntry.Match(entry);
+            Address = (named.Success ? named.Groups[2].Value : entry).Trim();
+            Name = named.Success ? named.Groups[1].Value.Trim() : Address;
             AddressEntry = new HostAddressEntry(Address);
             PropertyAccessor = new HostPropertyAccessor(Address);
         }
@@ -49,7 +54,7 @@ namespace OutlookHost
         private readonly HostMailItem _item;
         public HostRecipients(HostMailItem item) => _item = item;
 
-        private IEnumerable<Recipient> All => new[] { _item.To, _item.CC, _item.BCC }
+        private IEnumerable<Recipient> All => _item.Entries
             .SelectMany(line => (line ?? string.Empty).Split(';'))
             .Where(address => address.Trim().Length > 0)
             .Select(address => new HostRecipient(address));
@@ -130,9 +135,14 @@ namespace OutlookHost
 
         public string EntryID { get; set; }
         public string Subject { get; set; }
-        public string To { get; set; }
-        public string CC { get; set; }
-        public string BCC { get; set; }
+        private string _to, _cc, _bcc;
+
+        /// <summary>As in Outlook, the address fields show each recipient's display name.</summary>
+        public string To { get => Shown(_to); set => _to = value; }
+        public string CC { get => Shown(_cc); set => _cc = value; }
+        public string BCC { get => Shown(_bcc); set => _bcc = value; }
+        internal string[] Entries => new[] { _to, _cc, _bcc };
+        private static string Shown(string line) => line == null ? null : string.Join(";", line.Split(';').Select(entry => entry.Contains("<") ? new HostRecipient(entry).Name : entry));
         private string _body;
         private string _htmlBody;
         private object _rtfBody;

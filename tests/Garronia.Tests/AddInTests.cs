@@ -43,6 +43,8 @@ namespace Garronia.Tests
             try
             {
                 Assert.False(_server.Outlook.Send(new HostMailItem(_server.Outlook, _server.Outlook.Session.Accounts.Cast<Account>().First()) { To = "eve@elsewhere.net", Body = "x" }));
+                // Outlook shows a contact by its display name: the check goes by the recipient's address.
+                Assert.True(_server.Outlook.Send(new HostMailItem(_server.Outlook, _server.Outlook.Session.Accounts.Cast<Account>().First()) { To = "Bob Smith <bob@example.org>", Body = "x" }));
             }
             finally
             {
@@ -74,18 +76,27 @@ namespace Garronia.Tests
         [Fact]
         public void InactiveLicenceWarnsAndLeavesAnAuditRecord()
         {
-            _server.SetRegistry(TenantServerFixture.UnlicensedTenant, _server.Address);
-            var dialogs = _server.DialogsClosed;
-            Program.Factory.GetRibbonFactory().Ribbons.First().PerformLoad();
-
-            string audit = null;
-            for (var waited = 0; waited < 10000 && (audit == null || !audit.Contains(TenantServerFixture.UnlicensedTenant.ToString())); waited += 100)
+            void LoadAndWaitForTheAudit(string error)
             {
-                Thread.Sleep(100);
-                audit = File.Exists(_server.Server.AuditFile) ? File.ReadAllText(_server.Server.AuditFile) : null;
+                var dialogs = _server.DialogsClosed;
+                Program.Factory.GetRibbonFactory().Ribbons.First().PerformLoad();
+                string audit = null;
+                for (var waited = 0; waited < 10000 && (audit == null || !audit.Contains(error)); waited += 100)
+                {
+                    Thread.Sleep(100);
+                    audit = File.Exists(_server.Server.AuditFile) ? File.ReadAllText(_server.Server.AuditFile) : null;
+                }
+                Assert.Contains(error, audit);
+                Assert.True(_server.DialogsClosed > dialogs);
             }
-            Assert.Contains("is not valid", audit);
-            Assert.True(_server.DialogsClosed > dialogs);
+
+            _server.SetRegistry(TenantServerFixture.UnlicensedTenant, _server.Address);
+            LoadAndWaitForTheAudit($"The licence of tenant {TenantServerFixture.UnlicensedTenant} is not valid.");
+
+            // Without a tenant key the load warns and leaves a record too.
+            using (var key = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(@"Software\Microsoft\Office\Outlook\Addins\GarroniaAddIn", true))
+                key.DeleteValue("OrganizationApiKey");
+            LoadAndWaitForTheAudit("The tenant key is not set.");
         }
 
         [Fact]
@@ -112,7 +123,15 @@ namespace Garronia.Tests
             _server.Outlook.HostSession.CurrentUser = new HostRecipient("bob@example.org");
             try
             {
-                explorer.Select(received);
+                // Outlook raises SelectionChange on its UI thread, whose context runs posted work only once the thread is free.
+                var ui = new Thread(() =>
+                {
+                    SynchronizationContext.SetSynchronizationContext(new System.Windows.Forms.WindowsFormsSynchronizationContext());
+                    explorer.Select(received);
+                });
+                ui.SetApartmentState(ApartmentState.STA);
+                ui.Start();
+                Assert.True(ui.Join(TimeSpan.FromSeconds(20)), "Reading the mail froze the UI thread.");
             }
             finally
             {

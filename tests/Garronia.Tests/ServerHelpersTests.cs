@@ -57,6 +57,22 @@ namespace Garronia.Tests
             status.LastChangedAt = first.AddDays(1);
             var refreshed = (await SettingsHelper.GetTenantSettingsAsync(status, logger)).Match(s => s, _ => null, _ => null);
             Assert.Equal("Newer.zip", refreshed.ArchiveName);
+
+            // A tenant without SFTP settings still gets its settings applied.
+            var sftp = _server.Settings["SftpSettings"];
+            _server.Settings.Remove("SftpSettings");
+            try
+            {
+                _server.WriteTenants(first.AddDays(2), "NoSftp");
+                status.LastChangedAt = first.AddDays(2);
+                var withoutSftp = (await SettingsHelper.GetTenantSettingsAsync(status, logger)).Match(s => s, _ => null, _ => null);
+                Assert.Equal("NoSftp.zip", withoutSftp.ArchiveName);
+                Assert.Null(withoutSftp.SftpSettings);
+            }
+            finally
+            {
+                _server.Settings["SftpSettings"] = sftp;
+            }
         }
 
         [Fact]

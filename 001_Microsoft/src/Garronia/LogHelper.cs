@@ -57,7 +57,7 @@ namespace Garronia
             {
                 var fileTarget = new FileTarget
                 {
-                    FileName = Path.Combine(SettingsHelper.DataFolderName, $"{DateTime.Today:yyyyMMdd}.log"),
+                    FileName = Path.Combine(SettingsHelper.DataFolderName, "${date:format=yyyyMMdd}.log"),
                     ReplaceFileContentsOnEachWrite = false,
                     CreateDirs = true,
                     Encoding = Encoding.UTF8,

@@ -123,7 +123,7 @@ namespace Garronia
                 }.Select(field => (Func<IOperationResult<bool>>) (() => context.TranslateAddressesInfoField(field, recipients))))
                 .Bind(translationsApplied =>
                 {
-                    if (translationsApplied.Any())
+                    if (translationsApplied.Any(applied => applied))
                     {
                         context.ActionsApplied.Add(ProcessingAction.TranslateRecipientsInfo);
                     }
@@ -184,10 +184,13 @@ namespace Garronia
                     .ToArray();
 
                 List<string> falseDomains = new List<string>();
+                var recipients = context.OutlookItem.GetRecipients().Cast<Recipient>().ToArray();
 
                 foreach (var email in emailsList)
                 {
-                    String[] domain = email.Trim().Split('@')[1].Split('.');
+                    // The fields hold what Outlook shows, often display names: each one's recipient gives its SMTP address.
+                    var address = GetRecipientAddress(context, email, recipients).Match(x => x.ToLower(), _ => email, _ => email);
+                    String[] domain = address.Trim().Split('@').Last().Split('.');
                     Boolean result = context.TenantSettings.DomainsWhiteList.Any(x => IsDomainAllowed(x, domain));
                     if (!result)
                     {
@@ -211,7 +214,7 @@ namespace Garronia
 
         private static bool IsDomainAllowed(String whiteDomain, string[] domain)
         {
-            var whileDomainsReversedAndSplitted = whiteDomain.Trim().Split('.').Reverse().ToArray();
+            var whileDomainsReversedAndSplitted = whiteDomain.Trim().ToLower().Split('.').Reverse().ToArray();
             var domainReversed = domain.Reverse().ToArray();
 
             if (whileDomainsReversedAndSplitted.Length > domainReversed.Length) { return false; }
@@ -244,15 +247,11 @@ namespace Garronia
             return CheckForIdInMailBody(context)
                 .Bind(resultInMailBody =>
                 {
-                    return OperationResult.Try(() =>
+                    if (resultInMailBody == IdNumberDetectionStatus.Found)
                     {
-                        if (resultInMailBody == IdNumberDetectionStatus.Found)
-                        {
-                            return context;
-                        }
-                        CheckForIdInAttachmetnts(context);
-                        return context;
-                    });
+                        return OperationResult.ToResult(context);
+                    }
+                    return CheckForIdInAttachmetnts(context).Bind(_ => OperationResult.ToResult(context));
                    
                 });
         }
@@ -376,6 +375,7 @@ namespace Garronia
                 PveContainer container = JsonConvert.DeserializeObject<PveContainer>(File.ReadAllText(fileFullName2));
 
                 var mailBody = File.ReadAllBytes(fileFullName);
+                Directory.Delete(tempFolderPath, true);
 
                 return new DecryptionData() { MailBody = mailBody, BodyFormat = container.Format, LookupId = container.LookupId, RecipientEmail = currentAddress};
             }).BindAsync(async dataForDecryption =>
@@ -860,7 +860,7 @@ namespace Garronia
             context.MailInfo.TryGetValue(MailInfoField.From, out var from);
             context.MailInfo.TryGetValue(MailInfoField.CompressedAttachments, out var compressed);
             context.MailInfo.TryGetValue(MailInfoField.SkippedAttachments, out var skiped);
-            var attachments = compressed + skiped;
+            var attachments = string.Join(";", new[] { compressed, skiped }.Where(names => !string.IsNullOrEmpty(names)));
 
             var placeholders = new PasswordEmailBodyPlaceholders(from, archivePassword, sendTime, skiped, compressed, attachments);
 
@@ -905,7 +905,7 @@ namespace Garronia
             context.MailInfo.TryGetValue(MailInfoField.From, out var from);
             context.MailInfo.TryGetValue(MailInfoField.CompressedAttachments, out var compressed);
             context.MailInfo.TryGetValue(MailInfoField.SkippedAttachments, out var skiped);
-            var attachments = compressed + skiped;
+            var attachments = string.Join(";", new[] { compressed, skiped }.Where(names => !string.IsNullOrEmpty(names)));
 
             var settings = context.TenantSettings.SftpSettings.EmailTemplateSettings;
 

@@ -48,7 +48,8 @@ namespace Garronia
 
                     if (!MailHelper.Decryptable(item)) return false;
 
-                    var task = LogHelper.WithLoggingAsync(OperationResult.UseErrorAsync(
+                    // On the thread pool: awaits on the UI thread would post back to it while it waits below.
+                    var task = System.Threading.Tasks.Task.Run(() => LogHelper.WithLoggingAsync(OperationResult.UseErrorAsync(
                         OperationResult.BindAsync(
                             TraceHelper.Trace(_tracer, "Add-In::Get-Current-Address", () => GetCurrentAddress()),
                             async (currentAddress) => await TraceHelper.TraceAsync(_tracer, "Add-In::Decrypt-Email", async () => await DecryptEmail(item, currentAddress))),
@@ -56,9 +57,9 @@ namespace Garronia
                         (errorMessage) => AuditHelper.SendOrStoreTenantErrorAuditRecordAsync(Guid.Empty, errorMessage),
                         (exception) =>
                         {
-                            return "Add-In Exception while current user obtaining.";
+                            return "Add-In Exception while reading the selected mail: " + exception.Message;
                         }),
-                    _logger);
+                    _logger));
 
                     _ = task.Result;
 

@@ -278,19 +278,19 @@ namespace Garronia
         }
 
         /// <summary>
-        /// Reads the DisplayName of the account the item will be sent from, for either type.
+        /// Reads the DisplayName of the account the item will be sent from, for either type; null when none is set.
         /// </summary>
         public static string GetSendUsingAccountName(this ItemEvents_10_Event item)
         {
             var mail = item as MailItem;
             if (mail != null)
             {
-                return mail.SendUsingAccount.DisplayName;
+                return mail.SendUsingAccount?.DisplayName;
             }
             var meeting = item as MeetingItem;
             if (meeting != null)
             {
-                return meeting.SendUsingAccount.DisplayName;
+                return meeting.SendUsingAccount?.DisplayName;
             }
             throw new NotImplementedException($"Unexpected type - {item.GetType().Name}");
         }

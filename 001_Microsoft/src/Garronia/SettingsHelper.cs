@@ -145,7 +145,7 @@ namespace Garronia
         {
             try
             {
-                var invalids = new Regex("[" + string.Join("", Path.GetInvalidFileNameChars()) + "]");
+                var invalids = new Regex("[" + Regex.Escape(string.Join("", Path.GetInvalidFileNameChars())) + "]");
 
                 archiveName = invalids.Replace(archiveName ?? "", "_").Trim();
 
@@ -281,7 +281,7 @@ namespace Garronia
 
         private static IOperationResult<TenantSettings> ToLogic(this ServerHelper.TenantSettings settings, Guid tenantKey)
         {
-            SftpSettings sftpSettings = settings.SftpSettings.ToLogic();
+            SftpSettings sftpSettings = settings.SftpSettings?.ToLogic();
 
             var attachmentsArchivingMode = Enum.TryParse<AttachmentsArchivingMode>(settings.AttachmentsArchivingMode, out var attachmentsArchivingModeValue)
                 ? attachmentsArchivingModeValue

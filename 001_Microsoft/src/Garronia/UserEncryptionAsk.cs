@@ -46,8 +46,8 @@ namespace Garronia
         // then finally makes the necessary modifications to the user interface.
         private void CustomerRibbon_Load(object sender, Microsoft.Office.Tools.Ribbon.RibbonUIEventArgs e)
         {
-            // This must run first, because the later stages read _tenantKey.Value, and this is the
-            // only place in the class that assigns it.
+            // This must run first, because the later stages read _tenantKey, and this is the only
+            // place in the class that assigns it. Without a key the status stage fails.
             OperationResult.Use(
                 TraceHelper.Trace(_tracer, "Add-In::Get-Tenant-Key", () => SettingsHelper.GetTenantKey()),
                 currentTenantKey => _tenantKey = currentTenantKey);
@@ -61,8 +61,8 @@ namespace Garronia
                         TraceHelper.TraceAsync(_tracer, "Add-In::Handle-Tenant-Status", async () =>
                             await OperationResult.UseErrorAsync(
                                 OperationResult.BindErrorAsync(
-                                    LicenseHelper.GetTenantStatusAsync(_tenantKey.Value),
-                                    errorMessage => LicenseHelper.GetPermissiveStatusIfOffline(errorMessage, _tenantKey.Value),
+                                    _tenantKey.HasValue ? LicenseHelper.GetTenantStatusAsync(_tenantKey.Value) : System.Threading.Tasks.Task.FromResult(OperationResult.Error<LicenseHelper.TenantStatus>("The tenant key is not set.")),
+                                    errorMessage => _tenantKey.HasValue ? LicenseHelper.GetPermissiveStatusIfOffline(errorMessage, _tenantKey.Value) : OperationResult.Error<LicenseHelper.TenantStatus>(errorMessage),
                                     _ => "Add-In Exception while getting tenant status."),
                                 async errorMessage =>
                                 {
@@ -73,9 +73,9 @@ namespace Garronia
                                     System.Windows.Forms.MessageBox.Show("Your Garronia Add-In tenant key is invalid. Please, contact your administrator.", "Garronia Outlook Add-In Tenant Key Invalid", System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Exclamation);
 
                                     _logger.Debug("Tenant key is invalid.");
-                                    // This uses the key read at load time, because no status
-                                    // object exists on this path.
-                                    await AuditHelper.SendOrStoreTenantErrorAuditRecordAsync(_tenantKey.Value, errorMessage);
+                                    // This uses the key read at load time (empty when none was
+                                    // read), because no status object exists on this path.
+                                    await AuditHelper.SendOrStoreTenantErrorAuditRecordAsync(_tenantKey ?? Guid.Empty, errorMessage);
                                 },
                                 _ => "Unexpected Add-In Exception")),
                         async (tenantStatus) => await TraceHelper.TraceAsync(_tracer, "Add-In::Handle-Tenant-License", async () =>
