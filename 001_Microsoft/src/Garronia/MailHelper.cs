@@ -214,19 +214,19 @@ namespace Garronia
 
         private static bool IsDomainAllowed(String whiteDomain, string[] domain)
         {
-            var whileDomainsReversedAndSplitted = whiteDomain.Trim().ToLower().Split('.').Reverse().ToArray();
+            var whiteDomainReversed = whiteDomain.Trim().ToLower().Split('.').Reverse().ToArray();
             var domainReversed = domain.Reverse().ToArray();
 
-            if (whileDomainsReversedAndSplitted.Length > domainReversed.Length) { return false; }
+            if (whiteDomainReversed.Length > domainReversed.Length) { return false; }
 
-            return domainReversed.Take(whileDomainsReversedAndSplitted.Length).SequenceEqual(whileDomainsReversedAndSplitted);
+            return domainReversed.Take(whiteDomainReversed.Length).SequenceEqual(whiteDomainReversed);
         }
 
         public static IOperationResult<MailProcessingContext> StoreMailItem(this MailProcessingContext context)
         {
             return OperationResult.Try(() =>
             {
-                if (string.IsNullOrEmpty(context.OutlookItem.GetEnterId()))
+                if (string.IsNullOrEmpty(context.OutlookItem.GetEntryId()))
                 {
                     context.OutlookItem.SaveItem();
                     context.ActionsApplied.Add(ProcessingAction.StoreMailItem);
@@ -251,7 +251,7 @@ namespace Garronia
                     {
                         return OperationResult.ToResult(context);
                     }
-                    return CheckForIdInAttachmetnts(context).Bind(_ => OperationResult.ToResult(context));
+                    return CheckForIdInAttachments(context).Bind(_ => OperationResult.ToResult(context));
                    
                 });
         }
@@ -367,12 +367,12 @@ namespace Garronia
 
                 encodedAttachment.SaveAsFile(fileFullName);
 
-                var fileName2 = GetFileNameOrNull(encodedSettings);
-                var fileFullName2 = GetUniquePath(Path.Combine(tempFolderPath, fileName2));
+                var settingsFileName = GetFileNameOrNull(encodedSettings);
+                var settingsFileFullName = GetUniquePath(Path.Combine(tempFolderPath, settingsFileName));
 
-                encodedSettings.SaveAsFile(fileFullName2);
+                encodedSettings.SaveAsFile(settingsFileFullName);
 
-                PveContainer container = JsonConvert.DeserializeObject<PveContainer>(File.ReadAllText(fileFullName2));
+                PveContainer container = JsonConvert.DeserializeObject<PveContainer>(File.ReadAllText(settingsFileFullName));
 
                 var mailBody = File.ReadAllBytes(fileFullName);
                 Directory.Delete(tempFolderPath, true);
@@ -859,10 +859,10 @@ namespace Garronia
             context.MailInfo.TryGetValue(MailInfoField.ArchivePassword, out var archivePassword);
             context.MailInfo.TryGetValue(MailInfoField.From, out var from);
             context.MailInfo.TryGetValue(MailInfoField.CompressedAttachments, out var compressed);
-            context.MailInfo.TryGetValue(MailInfoField.SkippedAttachments, out var skiped);
-            var attachments = string.Join(";", new[] { compressed, skiped }.Where(names => !string.IsNullOrEmpty(names)));
+            context.MailInfo.TryGetValue(MailInfoField.SkippedAttachments, out var skipped);
+            var attachments = string.Join(";", new[] { compressed, skipped }.Where(names => !string.IsNullOrEmpty(names)));
 
-            var placeholders = new PasswordEmailBodyPlaceholders(from, archivePassword, sendTime, skiped, compressed, attachments);
+            var placeholders = new PasswordEmailBodyPlaceholders(from, archivePassword, sendTime, skipped, compressed, attachments);
 
             var bodyTemplate = placeholders.DefaultTemplate;
 
@@ -904,13 +904,13 @@ namespace Garronia
             context.MailInfo.TryGetValue(MailInfoField.SentOn, out var sendTime);
             context.MailInfo.TryGetValue(MailInfoField.From, out var from);
             context.MailInfo.TryGetValue(MailInfoField.CompressedAttachments, out var compressed);
-            context.MailInfo.TryGetValue(MailInfoField.SkippedAttachments, out var skiped);
-            var attachments = string.Join(";", new[] { compressed, skiped }.Where(names => !string.IsNullOrEmpty(names)));
+            context.MailInfo.TryGetValue(MailInfoField.SkippedAttachments, out var skipped);
+            var attachments = string.Join(";", new[] { compressed, skipped }.Where(names => !string.IsNullOrEmpty(names)));
 
             var settings = context.TenantSettings.SftpSettings.EmailTemplateSettings;
 
             var placeholders = new SftpLinkEmailBodyPlaceholders(from, archivePassword, sftpLink,
-                sendTime, skiped, compressed, attachments, settings.EmailTemplateFormat);
+                sendTime, skipped, compressed, attachments, settings.EmailTemplateFormat);
 
             var bodyTemplate = placeholders.DefaultTemplate;
 
@@ -1013,7 +1013,7 @@ namespace Garronia
             context.MailInfo[MailInfoField.SkippedAttachments] = string.Join(";", skippedAttachmentsList);
         }
 
-        private static IOperationResult<IdNumberDetectionStatus> CheckForIdInAttachmetnts(this MailProcessingContext context)
+        private static IOperationResult<IdNumberDetectionStatus> CheckForIdInAttachments(this MailProcessingContext context)
         {
             var localGuid = Guid.NewGuid();
             var tempFolderPath = Path.Combine(Path.GetTempPath(), string.Format(@"OutlookTemp_{0}", localGuid));

@@ -31,7 +31,7 @@ namespace Garronia
         /// <summary>
         /// Returns the item's Outlook EntryID; any other type throws.
         /// </summary>
-        public static string GetEnterId(this ItemEvents_10_Event item)
+        public static string GetEntryId(this ItemEvents_10_Event item)
         {
             var mail = item as MailItem;
             if (mail != null)

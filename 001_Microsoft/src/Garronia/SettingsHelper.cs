@@ -55,11 +55,11 @@ namespace Garronia
 
                     TenantSettings settings = null;
 
-                    bool flag = File.Exists(pathToSettingsCacheFile);
+                    bool cacheFileExists = File.Exists(pathToSettingsCacheFile);
 
-                    logger.Debug($"GetTenantSettingsAsync: (File.Exists): {flag}");
+                    logger.Debug($"GetTenantSettingsAsync: (File.Exists): {cacheFileExists}");
 
-                    if (flag)
+                    if (cacheFileExists)
                         settings = JsonConvert.DeserializeObject<TenantSettings>(File.ReadAllText(pathToSettingsCacheFile));
                     else
                     {

@@ -12,13 +12,13 @@ namespace Garronia.Shared.EmailComposing
                 template = hasPlaceholders.DefaultTemplate;
             }
 
-            var sefText = new StringBuilder(template);
+            var formattedText = new StringBuilder(template);
             foreach (var placeholderValue in hasPlaceholders.PlaceholdersValues)
             {
-                sefText.Replace(placeholderValue.Key, placeholderValue.Value);
+                formattedText.Replace(placeholderValue.Key, placeholderValue.Value);
             }
 
-            return sefText.ToString();
+            return formattedText.ToString();
         }
     }
 
