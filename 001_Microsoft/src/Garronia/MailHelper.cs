@@ -653,8 +653,7 @@ namespace Garronia
                 }
 
                 passwordEmail.To = context.MailInfo[MailInfoField.To];
-                var subject = GetPasswordEmailSubject(context);
-                passwordEmail.Subject = subject;
+                passwordEmail.Subject = GetPasswordEmailSubject(context);
 
                 var content = GetPasswordEmailContent(context);
                 if (GetPasswordEmailFormat(context.TenantSettings) == OlBodyFormat.olFormatHTML)
@@ -725,7 +724,7 @@ namespace Garronia
 
         private static IOperationResult<IdNumberDetectionStatus> CheckIdInAttachments(ItemEvents_10_Event outlookItem, string tempFolderPath)
         {
-            return OperationResult.Try((() =>
+            return OperationResult.Try(() =>
             {
                 foreach (Attachment attachment in outlookItem.GetAttachments())
                 {
@@ -746,7 +745,7 @@ namespace Garronia
                     }
                 }
                 return IdNumberDetectionStatus.NotFound;
-            }));
+            });
         }
 
         private static IOperationResult<bool> ContentIsId(ItemEvents_10_Event outlookItem)
@@ -823,9 +822,7 @@ namespace Garronia
 
         private static string TryUploadToSftp(string fileName)
         {
-            var url = SftpHelper.UploadFile(fileName);
-
-            return url;
+            return SftpHelper.UploadFile(fileName);
         }
 
         private static int GetAttachmentsCount(ItemEvents_10_Event outlookItem, string attachmentName)
@@ -848,9 +845,7 @@ namespace Garronia
                 subjectTemplate = context.TenantSettings.PasswordEmailSubjectTemplate;
             }
 
-            var emailSubject = EmailFormatter.Format(subjectTemplate, placeholders);
-
-            return emailSubject;
+            return EmailFormatter.Format(subjectTemplate, placeholders);
         }
 
         private static string GetPasswordEmailContent(MailProcessingContext context)
@@ -870,9 +865,7 @@ namespace Garronia
             {
                 bodyTemplate = context.TenantSettings.PasswordEmailTemplate;
             }
-            var emailContent = EmailFormatter.Format(bodyTemplate, placeholders);
-
-            return emailContent;
+            return EmailFormatter.Format(bodyTemplate, placeholders);
         }
 
         private static string GetSftpLinkEmailSubject(MailProcessingContext context)
@@ -892,9 +885,7 @@ namespace Garronia
                 subjectTemplate = settings.EmailSubjectTemplate;
             }
 
-            var emailSubject = EmailFormatter.Format(subjectTemplate, placeholders);
-
-            return emailSubject;
+            return EmailFormatter.Format(subjectTemplate, placeholders);
         }
 
         private static string GetSftpLinkEmailContent(MailProcessingContext context)
@@ -918,9 +909,7 @@ namespace Garronia
             {
                 bodyTemplate = settings.EmailTemplate;
             }
-            var emailContent = EmailFormatter.Format(bodyTemplate, placeholders);
-
-            return emailContent;
+            return EmailFormatter.Format(bodyTemplate, placeholders);
         }
 
         private static string GetUniquePath(string path)
@@ -1196,8 +1185,7 @@ namespace Garronia
 			var desiredAddress = currentUser.Address;
 			if (_addressSmtpDictionary.ContainsKey(desiredAddress))
             {
-                var cachedAddress = _addressSmtpDictionary[desiredAddress];
-                return cachedAddress;
+                return _addressSmtpDictionary[desiredAddress];
             }
 
             string resolvedAddress;

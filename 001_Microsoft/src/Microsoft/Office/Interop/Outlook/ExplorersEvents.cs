@@ -3,7 +3,7 @@ using System.Runtime.InteropServices;
 
 namespace Microsoft.Office.Interop.Outlook
 {
-	[ComImport, InterfaceType((short) 2), Guid("00063078-0000-0000-C000-000000000046")]
+	[ComImport, InterfaceType(ComInterfaceType.InterfaceIsIDispatch), Guid("00063078-0000-0000-C000-000000000046")]
 	public interface ExplorersEvents
 	{
 		[MethodImpl(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime)]
