@@ -8,7 +8,7 @@ if ! command -v mono >/dev/null || ! command -v xvfb-run >/dev/null || ! command
 fi
 export MONO_IOMAP=all
 bash .ci/sftp-server.sh
-# The tests reference every part: 002, the add-in and the stubs are built with them.
+# The tests reference every part: the shared models, the add-in and the stubs are built with them.
 dotnet build tests/Garronia.Tests -nologo -v q
 runner=$(ls ~/.nuget/packages/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe)
 status=0
