@@ -15,6 +15,7 @@ namespace Garronia
     {
         private static readonly Logger _logger = LogManager.GetCurrentClassLogger();
         internal const string CancelledByUser = "The user cancelled the sending.";
+        internal const string TenantKeyNotSet = "The tenant key is not set.";
         private readonly List<OutlookExplorer> _explorers = new List<OutlookExplorer>();
         private Outlook.Explorers _explorersCollection;
 
@@ -69,7 +70,7 @@ namespace Garronia
         {
             var tenantKey = Guid.Empty;
             var result = await SettingsHelper.GetTenantKey()
-                .Bind(key => key.HasValue ? OperationResult.Success(tenantKey = key.Value) : OperationResult.Error<Guid>("The tenant key is not set."))
+                .Bind(key => key.HasValue ? OperationResult.Success(tenantKey = key.Value) : OperationResult.Error<Guid>(TenantKeyNotSet))
                 .BindAsync(key => LicenseHelper.GetTenantStatusAsync(key)
                     .BindErrorAsync(errorMessage => LicenseHelper.GetPermissiveStatusIfOffline(errorMessage, key), ex => ex.Message))
                 .BindAsync(LicenseHelper.CheckLicense)

@@ -61,7 +61,7 @@ namespace Garronia
                         TraceHelper.TraceAsync(_tracer, "Add-In::Handle-Tenant-Status", async () =>
                             await OperationResult.UseErrorAsync(
                                 OperationResult.BindErrorAsync(
-                                    _tenantKey.HasValue ? LicenseHelper.GetTenantStatusAsync(_tenantKey.Value) : System.Threading.Tasks.Task.FromResult(OperationResult.Error<LicenseHelper.TenantStatus>("The tenant key is not set.")),
+                                    _tenantKey.HasValue ? LicenseHelper.GetTenantStatusAsync(_tenantKey.Value) : System.Threading.Tasks.Task.FromResult(OperationResult.Error<LicenseHelper.TenantStatus>(ThisAddIn.TenantKeyNotSet)),
                                     errorMessage => _tenantKey.HasValue ? LicenseHelper.GetPermissiveStatusIfOffline(errorMessage, _tenantKey.Value) : OperationResult.Error<LicenseHelper.TenantStatus>(errorMessage),
                                     _ => "Add-In Exception while getting tenant status."),
                                 async errorMessage =>
